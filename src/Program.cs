@@ -13,8 +13,7 @@ namespace DrasaTia
     class Program
     {
         /// <summary>
-        /// #PATH# is replaced with the full path of LorvotoCam.exe; the path is inserted as is,
-        /// without XML escaping.
+        /// #PATH# is replaced with the full path of LorvotoCam.exe, escaped for XML text.
         /// </summary>
         static string xmlTemplate = "<SimBase.Document>\r\n\t<AddOn.Name>Lorvoto Cockpit Camera</AddOn.Name>\r\n\t<AddOn.Description>Virtual Cockpit camera presets</AddOn.Description>\r\n\t<AddOn.Component>\r\n\t\t<Category>EXE</Category>\r\n\t\t<Path>#PATH#</Path>\r\n\t</AddOn.Component>\r\n</SimBase.Document>\r\n";
         static readonly string addonName = "Lorvoto Cockpit Camera";
@@ -65,7 +64,7 @@ namespace DrasaTia
                 }
                 // Overwrites any existing add-on.xml, so running setup again re-registers the
                 // add-on with the current exe location.
-                File.WriteAllText(Path.Combine(lorvotoCamPath, "add-on.xml"), xmlTemplate.Replace("#PATH#", appPath));
+                File.WriteAllText(Path.Combine(lorvotoCamPath, "add-on.xml"), xmlTemplate.Replace("#PATH#", System.Security.SecurityElement.Escape(appPath)));
 
                 //Create batch file to remove LorvotoCam from Prepar3d folder when the app is uninstalled
                 File.WriteAllText(Path.Combine(selfPath, "add-on.bat"), $"del \"{Path.Combine(lorvotoCamPath, "add-on.xml")}\"\r\nrmdir \"{lorvotoCamPath}\"");
