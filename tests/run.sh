@@ -16,6 +16,12 @@ registered() {
   python3 -c 'import sys, xml.etree.ElementTree as E; print(E.parse(sys.argv[1]).find("AddOn.Component/Path").text)' "$1/Lorvoto Cockpit Camera/add-on.xml"
 }
 
+# Starts the setup without the add-on folder, past the first message to "Browse For Folder".
+browse() {
+  setup; run & pid=$!
+  win "P3D add-on path not found" && press Return && win "Browse For Folder"
+}
+
 # J1: the add-on folder is found; an add-on.xml left by an earlier run is overwritten.
 found() {
   setup; a="$t/home/Prepar3D v4 Add-ons/Lorvoto Cockpit Camera"; mkdir -p "$a"; echo old > "$a/add-on.xml"
@@ -25,8 +31,7 @@ found() {
 
 # J2: the add-on folder is missing and HOME ("Personal" in the dialog) is chosen.
 chosen() {
-  setup; run & pid=$!
-  win "P3D add-on path not found" && press Return && win "Browse For Folder" &&
+  browse &&
     xdotool mousemove --window "$w" 100 87 click 1 && press Return && wait $pid &&
     [ "$(registered "$t/home")" = "$s/LorvotoCam.exe" ] && [ -f "$s/add-on.bat" ]
 }
@@ -34,8 +39,7 @@ chosen() {
 # J3: the add-on folder is missing and the dialog is cancelled (Escape), or OK is pressed on
 # its first node, Desktop, a folder that doesn't exist (Return): the Error shows, nothing is written.
 refused() {
-  setup; run & pid=$!
-  win "P3D add-on path not found" && press Return && win "Browse For Folder" &&
+  browse &&
     press "$1" && win "^Error$" && press Return && wait $pid &&
     [ -z "$(find "$t" -name 'add-on.*')" ]
 }
