@@ -67,7 +67,8 @@ namespace DrasaTia
                 File.WriteAllText(Path.Combine(lorvotoCamPath, "add-on.xml"), xmlTemplate.Replace("#PATH#", System.Security.SecurityElement.Escape(appPath)));
 
                 //Create batch file to remove LorvotoCam from Prepar3d folder when the app is uninstalled
-                File.WriteAllText(Path.Combine(selfPath, "add-on.bat"), $"del \"{Path.Combine(lorvotoCamPath, "add-on.xml")}\"\r\nrmdir \"{lorvotoCamPath}\"");
+                //cmd reads a batch file in the console (OEM) code page, so it is written in that code page
+                File.WriteAllText(Path.Combine(selfPath, "add-on.bat"), $"del \"{Path.Combine(lorvotoCamPath, "add-on.xml")}\"\r\nrmdir \"{lorvotoCamPath}\"", System.Text.Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
             }
             else
             {

@@ -3,11 +3,11 @@
 # with xdotool; needs an X display, so start it as the README says, under xvfb-run.
 cd "$(dirname "$0")/.." && dotnet build -nologo -v q || exit 1
 
-# A fresh HOME and a fresh setup folder whose name holds '&'.
+# A fresh HOME whose name holds "ë" and a fresh setup folder whose name holds '&'.
 setup() {
-  t=$(mktemp -d); s="$t/Tom & Jerry"; mkdir -p "$t/home" "$s"; cp bin/Debug/net48/LorvotoSetup.exe "$s/"
+  t=$(mktemp -d); s="$t/Tom & Jerry"; mkdir -p "$t/Zoë" "$s"; cp bin/Debug/net48/LorvotoSetup.exe "$s/"
 }
-run() { HOME="$t/home" timeout 60 mono "$s/LorvotoSetup.exe"; }
+run() { HOME="$t/Zoë" timeout 60 mono "$s/LorvotoSetup.exe"; }
 win() { w=$(timeout 30 xdotool search --sync --name "$1" 2>/dev/null | head -1) && sleep 1 && [ -n "$w" ]; }
 # A dialog that closes on the key press is gone before its release, which xdotool reports as an error.
 press() { xdotool key --window "$w" "$1" 2>/dev/null; true; }
@@ -22,18 +22,19 @@ browse() {
   win "P3D add-on path not found" && press Return && win "Browse For Folder"
 }
 
-# J1: the add-on folder is found; an add-on.xml left by an earlier run is overwritten.
+# J1: the add-on folder is found; an add-on.xml left by an earlier run is overwritten, and
+# add-on.bat is written in the console code page (437 here).
 found() {
-  setup; a="$t/home/Prepar3D v4 Add-ons/Lorvoto Cockpit Camera"; mkdir -p "$a"; echo old > "$a/add-on.xml"
-  run && [ "$(registered "$t/home/Prepar3D v4 Add-ons")" = "$s/LorvotoCam.exe" ] &&
-    [ "$(cat "$s/add-on.bat")" = "$(printf 'del "%s/add-on.xml"\r\nrmdir "%s"' "$a" "$a")" ]
+  setup; a="$t/Zoë/Prepar3D v4 Add-ons/Lorvoto Cockpit Camera"; mkdir -p "$a"; echo old > "$a/add-on.xml"
+  run && [ "$(registered "$t/Zoë/Prepar3D v4 Add-ons")" = "$s/LorvotoCam.exe" ] &&
+    [ "$(iconv -f CP437 -t UTF-8 "$s/add-on.bat")" = "$(printf 'del "%s/add-on.xml"\r\nrmdir "%s"' "$a" "$a")" ]
 }
 
 # J2: the add-on folder is missing and HOME ("Personal" in the dialog) is chosen.
 chosen() {
   browse &&
     xdotool mousemove --window "$w" 100 87 click 1 && press Return && wait $pid &&
-    [ "$(registered "$t/home")" = "$s/LorvotoCam.exe" ] && [ -f "$s/add-on.bat" ]
+    [ "$(registered "$t/Zoë")" = "$s/LorvotoCam.exe" ] && [ -f "$s/add-on.bat" ]
 }
 
 # J3: the add-on folder is missing and the dialog is cancelled (Escape), or OK is pressed on
