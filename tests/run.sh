@@ -22,7 +22,7 @@ browse() {
   win "P3D add-on path not found" && press Return && win "Browse For Folder"
 }
 
-# J1: the add-on folder is found; an add-on.xml left by an earlier run is overwritten, and
+# The add-on folder is found; an add-on.xml left by an earlier run is overwritten, and
 # add-on.bat is written in the console code page (437 here).
 found() {
   setup; a="$t/Zoë/Prepar3D v4 Add-ons/Lorvoto Cockpit Camera"; mkdir -p "$a"; echo old > "$a/add-on.xml"
@@ -30,14 +30,14 @@ found() {
     [ "$(iconv -f CP437 -t UTF-8 "$s/add-on.bat")" = "$(printf 'del "%s/add-on.xml"\r\nrmdir "%s"' "$a" "$a")" ]
 }
 
-# J2: the add-on folder is missing and HOME ("Personal" in the dialog) is chosen.
+# The add-on folder is missing and HOME ("Personal" in the dialog) is chosen.
 chosen() {
   browse &&
     xdotool mousemove --window "$w" 100 87 click 1 && press Return && wait $pid &&
     [ "$(registered "$t/Zoë")" = "$s/LorvotoCam.exe" ] && [ -f "$s/add-on.bat" ]
 }
 
-# J3: the add-on folder is missing and the dialog is cancelled (Escape), or OK is pressed on
+# The add-on folder is missing and the dialog is cancelled (Escape), or OK is pressed on
 # its first node, Desktop, a folder that doesn't exist (Return): the Error shows, nothing is written.
 refused() {
   browse &&
