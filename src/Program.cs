@@ -1,6 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Security;
+using System.Text;
 using System.Windows.Forms;
 
 namespace DrasaTia
@@ -64,11 +67,11 @@ namespace DrasaTia
                 }
                 // Overwrites any existing add-on.xml, so running setup again re-registers the
                 // add-on with the current exe location.
-                File.WriteAllText(Path.Combine(lorvotoCamPath, "add-on.xml"), xmlTemplate.Replace("#PATH#", System.Security.SecurityElement.Escape(appPath)));
+                File.WriteAllText(Path.Combine(lorvotoCamPath, "add-on.xml"), xmlTemplate.Replace("#PATH#", SecurityElement.Escape(appPath)));
 
                 //Create batch file to remove LorvotoCam from Prepar3d folder when the app is uninstalled
                 //cmd reads a batch file in the console (OEM) code page, so it is written in that code page
-                File.WriteAllText(Path.Combine(selfPath, "add-on.bat"), $"del \"{Path.Combine(lorvotoCamPath, "add-on.xml")}\"\r\nrmdir \"{lorvotoCamPath}\"", System.Text.Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
+                File.WriteAllText(Path.Combine(selfPath, "add-on.bat"), $"del \"{Path.Combine(lorvotoCamPath, "add-on.xml")}\"\r\nrmdir \"{lorvotoCamPath}\"", Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
             }
             else
             {
